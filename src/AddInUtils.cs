@@ -3,8 +3,6 @@ using System.Collections;
 using System.Data;
 using System.Text;
 
-using Topos.DataTypes;
-using Topos.Utils;
 using Topos.TPDataTier;
 
 using Sherpa.DataTierInterface;

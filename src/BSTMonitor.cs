@@ -13,7 +13,6 @@ using System.Threading;
 using System.Collections;
 using System.Resources;
 
-using Topos.Config;
 using Topos.ToposExceptions;
 using Topos.TPDBConnection;
 

@@ -5,8 +5,6 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using Sherpa.BSTierInterface;
-using Sherpa.COINTierInterface;
-using Sherpa.CMTierInterface;
 using Topos.TPDataTier;
 using Topos.ToposExceptions;
 
