@@ -51,6 +51,11 @@ namespace EvleVo.Data.Tests
 			System.IO.File.Delete(File);
 		}
 
+		public int LastNo
+		{
+			get { return mLastNo; }
+		}
+
 		public void Execute(string sql, params object[] values)
 		{
 			using (SqliteConnection connection = new SqliteConnection("Data Source=" + File))
