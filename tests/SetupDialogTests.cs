@@ -32,12 +32,12 @@ namespace EvleVo.Data.Tests
 			mDb.Dispose();
 		}
 
-		public static T Find<T>(Control parent, string name) where T : Control
+		internal static T Find<T>(Control parent, string name) where T : Control
 		{
 			return (T)parent.Controls.Find(name, true)[0];
 		}
 
-		public static void Check(CheckedListBox list, string item)
+		internal static void Check(CheckedListBox list, string item)
 		{
 			list.SetItemChecked(list.Items.IndexOf(item), true);
 		}
