@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using EvleVo.Data;
