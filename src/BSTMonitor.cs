@@ -638,10 +638,10 @@ namespace EvleVo.Data
 			bool dataValid = false;
 			if (!mGetDataInProgress)
 			{
-				mGetDataInProgress = true;
-				mProcessingData = true;
 				if ((mSmplBrParam.SampleIDs.Count > 0) && (!mIsMonitorRT))
 				{
+					mGetDataInProgress = true;
+					mProcessingData = true;
 					try
 					{
 						lock (mGetDataLock)
@@ -675,6 +675,7 @@ namespace EvleVo.Data
 						if (mSmplBrParam != null)
 						{
 							mSmplBrParam.SampleIDs.Clear();
+							mLastEvalSampleCnt = 0;
 						}
 						mGetDataInProgress = false;
 						mProcessingData = false;

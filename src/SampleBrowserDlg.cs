@@ -22,7 +22,7 @@ namespace EvleVo.Data
 		private ArrayList mWizardInstructs = new ArrayList(new string[] {
 			"Choose the dates, methods, qualities and sample types of the query.",
 			"Press Browse to list the samples found and their elements.",
-			"Check the samples listed: these are the samples that are loaded.",
+			"The samples listed are the samples that are loaded.",
 			"Choose the elements and their order on the right, then press OK." });
 		private System.ComponentModel.Container components = null;
 		private System.Windows.Forms.Label lblInstruct;
@@ -372,14 +372,10 @@ namespace EvleVo.Data
 
 		#region Methods - Public
 		/// <summary>
-		/// Shows the monitor filters for editing; a list given replaces FilterList.
+		/// Shows the monitor filters for editing.
 		/// </summary>
 		public void InitMonitorMode(ColFilterList filterList)
 		{
-			if (filterList != null)
-			{
-				FilterList = filterList;
-			}
 			grpFilters.Visible = true;
 		}
 
@@ -388,11 +384,8 @@ namespace EvleVo.Data
 		/// </summary>
 		public void RemoveWizardInstruct(int n)
 		{
-			if (n >= 1 && n <= mWizardInstructs.Count)
-			{
-				mWizardInstructs.RemoveAt(n - 1);
-				ShowWizardInstruct();
-			}
+			mWizardInstructs.RemoveAt(n - 1);
+			ShowWizardInstruct();
 		}
 		#endregion
 

@@ -1,7 +1,7 @@
 // Stand-in for the host framework's business tier base (Sherpa.SherpaBSTier): the add-in
 // manager interface, the data type descriptor and the BSTier base class. Its public methods do
 // what the host does with a data type, in the host's order: Establish, GetSetup (the host shows
-// the dialog), Load/Save of the setup parameters, Acquire, DataSetRef.
+// the dialog), LoadSetupParams, Acquire, DataSetRef.
 using System.Collections;
 using System.Data;
 using System.IO;

@@ -27,10 +27,6 @@ namespace Sherpa.SherpaBSTier
 			StartDate = info.GetDateTime("StartDate");
 			EndDate = info.GetDateTime("EndDate");
 			mSampleIDs = (ArrayList)info.GetValue("SampleIDs", typeof(ArrayList));
-			if (!SkipReadSaveBaseParams())
-			{
-				ReadBaseParams(info);
-			}
 		}
 
 		public virtual void GetObjectData(SerializationInfo info, StreamingContext ctxt)
@@ -38,10 +34,6 @@ namespace Sherpa.SherpaBSTier
 			info.AddValue("StartDate", StartDate);
 			info.AddValue("EndDate", EndDate);
 			info.AddValue("SampleIDs", mSampleIDs);
-			if (!SkipReadSaveBaseParams())
-			{
-				SaveBaseParams(info);
-			}
 		}
 
 		/// <summary>
@@ -83,7 +75,8 @@ namespace Sherpa.SherpaBSTier
 		}
 
 		/// <summary>
-		/// The quoted ids of the samples in hand, for the queries that follow; not saved.
+		/// The SQL IN list of the ids of the samples in hand, as SampleSQL builds it for the
+		/// queries that follow; not saved.
 		/// </summary>
 		public string ManualWhereList { get; set; }
 

@@ -27,10 +27,7 @@ namespace Topos.TPDataTier
 
 		public ProviderSQLServer()
 		{
-			if (ConnectionString != null)
-			{
-				mConnection = new SqlConnection(ConnectionString);
-			}
+			mConnection = new SqlConnection(ConnectionString);
 		}
 
 		public SqlConnection Connection
@@ -119,8 +116,8 @@ namespace Topos.TPDataTier
 		/// </summary>
 		private SqliteConnection OpenDatabase()
 		{
-			string file = mConnection == null ? null : mConnection.DataSource;
-			if (String.IsNullOrEmpty(file) || !File.Exists(file))
+			string file = mConnection.DataSource;
+			if (!File.Exists(file))
 			{
 				throw new DataTierException("Cannot open database '" + file + "'");
 			}

@@ -55,7 +55,7 @@ namespace EvleVo.Data.Tests
 		/// </summary>
 		private int Add(Status status, int minute, string lot)
 		{
-			mDb.Execute("INSERT INTO ANALYSISIDENT VALUES (@p0, 'Lot Number', @p1)", mDb.LastNo + 3, lot);
+			mDb.AddIdent(mDb.LastNo + 3, "Lot Number", lot);
 			return mDb.AddSample("M-" + minute, TestDb.Now.AddMinutes(minute), "FE-LOW", status, "Q1", new string[] { "Si", "Mn" },
 				new double[] { 0.30, 1.4 }, new double[] { 0.34, 1.6 }, new double[] { 0.32, 1.5 });
 		}
@@ -131,6 +131,12 @@ namespace EvleVo.Data.Tests
 			Assert.True(mMonitor.GetMonitorDataPending());
 			Assert.Equal(new object[] { "Final " + x }, mData.ToArray());
 			Assert.False(mMonitor.GetMonitorDataPending());
+
+			int y = Add(Status.AnaConc, 2, "L-2");
+			TestDb.WaitFor(() => mPending.Count == 2);
+			Assert.Equal(new object[] { 1, 1 }, mPending.ToArray());
+			Assert.True(mMonitor.GetMonitorDataPending());
+			Assert.Equal(new object[] { "Final " + x, "Final " + y }, mData.ToArray());
 		}
 
 		[Fact]
@@ -180,6 +186,7 @@ namespace EvleVo.Data.Tests
 			{
 				SetupDialogTests.Find<TextBox>(dlg, "txtMethods").Text = "AL-STD";
 				SetupDialogTests.Find<DataGridView>(dlg, "dgFilters").Rows.Clear();
+				SetupDialogTests.Find<Button>(dlg, "btnBrowse").PerformClick();
 				SetupDialogTests.Find<Button>(dlg, "btnCancel").PerformClick();
 			});
 			Assert.False(mMonitor.SetupMonitorQuery());

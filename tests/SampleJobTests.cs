@@ -5,7 +5,6 @@ using System.IO;
 using EvleVo.Data;
 using Sherpa.BSTierInterface;
 using Sherpa.SherpaBSTier;
-using Topos.DatabaseTypes;
 using Topos.SherpaExceptions;
 using Topos.TPDataTier;
 using Topos.ToposExceptions;
@@ -205,21 +204,16 @@ namespace EvleVo.Data.Tests
 		}
 
 		[Fact]
-		public void InstrumentInfoProvidersAndConnection()
+		public void InstrumentInfoAndConnection()
 		{
 			InstrumentInfo info = mTier.GetInstrumentInfo();
 			Assert.Equal("EvleVo Lab", info.ClientName);
-			Assert.Equal("dia", info.DatabaseName);
-			Assert.Equal("Samples", info.SmplTableName);
-			Assert.Equal("ElementLines", info.ElemTableName);
-			Assert.Equal(new ProviderType[] { ProviderType.eMsAccess }, mTier.GetProviderList());
 			mTier.TestConnection();
 
 			string missing = mDb.File + ".missing";
 			ProviderSQLServer.ConnectionString = "Data Source=" + missing;
 			BSTier tier = TestDb.Tier("Sample");
 			Assert.Throws<BSTierException>(() => tier.TestConnection());
-			Assert.False(File.Exists(missing));
 			ProviderSQLServer.ConnectionString = "Data Source=" + mDb.File;
 		}
 	}

@@ -30,17 +30,22 @@ namespace EvleVo.Data.Tests
 		public TestDb()
 		{
 			Execute(System.IO.File.ReadAllText("dia.sql"));
-			Execute("INSERT INTO DISPLAYHEADER VALUES (1, 'FE-LOW'), (2, 'AL-STD')");
-			Execute("INSERT INTO DISPLAYDETAIL VALUES (1, 'Si', 'E', 1), (1, 'Mn', 'E', 2), (1, 'Cr', 'E', 3), (1, 'Mn', 'X', 9), (2, 'Cu', 'E', 1), (2, 'Mg', 'E', 2)");
+			Execute("INSERT INTO DISPLAYHEADER VALUES (@p0, @p1), (@p2, @p3)", 1, "FE-LOW", 2, "AL-STD");
+			object[] details = { 1, "Si", "E", 1, 1, "Mn", "E", 2, 1, "Cr", "E", 3, 1, "Mn", "X", 9, 2, "Cu", "E", 1, 2, "Mg", "E", 2 };
+			for (int i = 0; i < details.Length; i += 4)
+			{
+				Execute("INSERT INTO DISPLAYDETAIL VALUES (@p0, @p1, @p2, @p3)", details[i], details[i + 1], details[i + 2], details[i + 3]);
+			}
+			AddIdent(4, "Lot Number", "L-100");
+			AddIdent(4, "Heat", "H1");
 			AddSample("A-1", Now.AddHours(-2), "FE-LOW", Status.AnaConc, "Q1", new string[] { "Si", "Mn", "Cr" },
 				new double[] { 0.20, 1.10, 0.05 }, new double[] { 0.22, 1.20, 0.05 }, new double[] { 0.24, 1.30, 0.05 }, new double[] { 0.22, 1.2, 0.05 });
-			Execute("UPDATE ANALYSISVALUES SET CalibrationFlag = '>', QualityFlag = '<' WHERE AnalysisNo = 4 AND ItemName = 'Mn'");
-			Execute("UPDATE ANALYSISVALUES SET QualityFlag = '<' WHERE AnalysisNo = 4 AND ItemName = 'Cr'");
-			Execute("INSERT INTO ANALYSISIDENT VALUES (4, 'Lot Number', 'L-100'), (4, 'Heat', 'H1')");
+			Execute("UPDATE ANALYSISVALUES SET CalibrationFlag = @p0, QualityFlag = @p1 WHERE AnalysisNo = @p2 AND ItemName = @p3", ">", "<", 4, "Mn");
+			Execute("UPDATE ANALYSISVALUES SET QualityFlag = @p0 WHERE AnalysisNo = @p1 AND ItemName = @p2", "<", 4, "Cr");
+			AddIdent(7, "Lot Number", "L-200");
 			AddSample("B-1", Now.AddHours(-1), "AL-STD", Status.StdConc, "Q2", new string[] { "Cu", "Mg" },
 				new double[] { 2.0, 0.5 }, new double[] { 2.2, 0.7 }, new double[] { 2.1, 0.6 });
-			Execute("UPDATE ANALYSISHEADER SET QualiVer = '1' WHERE SampleNo = 'B-1'");
-			Execute("INSERT INTO ANALYSISIDENT VALUES (7, 'Lot Number', 'L-200')");
+			Execute("UPDATE ANALYSISHEADER SET QualiVer = @p0 WHERE SampleNo = @p1", "1", "B-1");
 			AddSample("C-1", Now.AddDays(-4), "FE-LOW", Status.AnaConc, "Q1", new string[] { "Si", "Mn" },
 				new double[] { 0.3, 1.0 }, new double[] { 0.5, 1.0 }, new double[] { 0.4, 1.0 });
 			ProviderSQLServer.ConnectionString = "Data Source=" + File;
@@ -70,21 +75,27 @@ namespace EvleVo.Data.Tests
 			}
 		}
 
+		public void AddIdent(int analysisNo, string name, string value)
+		{
+			Execute("INSERT INTO ANALYSISIDENT VALUES (@p0, @p1, @p2)", analysisNo, name, value);
+		}
+
 		/// <summary>
 		/// A Type 0 header for each row of values but the last, then the sample's Type 1 header
-		/// with the last; all at the same time. Returns the sample's AnalysisNo.
+		/// with the last; all at the same time, each header after its values. Returns the
+		/// sample's AnalysisNo.
 		/// </summary>
 		public int AddSample(string sampleNo, DateTime when, string method, Status status, string quality, string[] elements, params double[][] values)
 		{
 			for (int i = 0; i < values.Length; i++)
 			{
 				mLastNo++;
-				Execute("INSERT INTO ANALYSISHEADER VALUES (@p0, @p1, @p2, @p3, @p4, 'OES1', @p5, '2', '', '', @p2, @p2, @p6)",
-					mLastNo, sampleNo, when, method, (int)status, quality, i == values.Length - 1 ? 1 : 0);
 				for (int j = 0; j < elements.Length; j++)
 				{
 					Execute("INSERT INTO ANALYSISVALUES VALUES (@p0, @p1, @p2, '%', 'OES1', '', '')", mLastNo, elements[j], values[i][j]);
 				}
+				Execute("INSERT INTO ANALYSISHEADER VALUES (@p0, @p1, @p2, @p3, @p4, 'OES1', @p5, '2', '', '', @p2, @p2, @p6)",
+					mLastNo, sampleNo, when, method, (int)status, quality, i == values.Length - 1 ? 1 : 0);
 			}
 			return mLastNo;
 		}
