@@ -210,6 +210,7 @@ namespace EvleVo.Data
 			try
 			{
 				BinaryFormatter bFormatter = new BinaryFormatter();
+				bFormatter.Binder = new QueryParamsBinder();
 				brParams = (MonitorBrowserParam)bFormatter.Deserialize(stream);
 				if (brParams == null)
 				{

@@ -299,6 +299,7 @@ namespace EvleVo.Data
             try 
             {
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Binder = new QueryParamsBinder();
                
                  sp = (SampleBrowserParam) binaryFormatter.Deserialize (stream);
                 

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using EvleVo.Data;
 using Sherpa.BSTierInterface;
 using Sherpa.SherpaBSTier;
@@ -201,6 +203,34 @@ namespace EvleVo.Data.Tests
 			stream.SetLength(stream.Length / 2);
 			stream.Position = 0;
 			Assert.Throws<BSTierException>(() => monitor.LoadSetupParams(stream));
+
+			// a stream of any other type is refused before that type is built
+			stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, new NotAParameter());
+			stream.Position = 0;
+			Assert.Throws<BSTierException>(() => tier.LoadSetupParams(stream));
+			stream.Position = 0;
+			Assert.Throws<BSTierException>(() => monitor.LoadSetupParams(stream));
+			Assert.False(NotAParameter.Built);
+		}
+
+		[Serializable]
+		private class NotAParameter : ISerializable
+		{
+			public static bool Built;
+
+			public NotAParameter()
+			{
+			}
+
+			protected NotAParameter(SerializationInfo info, StreamingContext context)
+			{
+				Built = true;
+			}
+
+			public void GetObjectData(SerializationInfo info, StreamingContext context)
+			{
+			}
 		}
 
 		[Fact]
