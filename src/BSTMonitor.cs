@@ -403,15 +403,23 @@ namespace EvleVo.Data
 														{
 															// mMonTbl is briefly added to mDS and related to
 															// IDENT so identities can be resolved, then taken
-															// out again. It must leave mDS before the next Clear
-															// and reuse.
+															// out again, also when that fails. It must leave mDS
+															// before the next Clear and reuse.
 															mDS.Tables.Add(mMonTbl);
-															AddRelation(mDS, "Samples", "AnalysisNo", "IDENT", "AnalysisNo", "SamplesIdents", false);
+															try
+															{
+																AddRelation(mDS, "Samples", "AnalysisNo", "IDENT", "AnalysisNo", "SamplesIdents", false);
 
-															mDiaUtils.ResolveIdents(mDS, 0);
-
-															mDS.Relations.Remove("SamplesIdents");
-															mDS.Tables.Remove(mMonTbl);
+																mDiaUtils.ResolveIdents(mDS, 0);
+															}
+															finally
+															{
+																if (mDS.Relations.Contains("SamplesIdents"))
+																{
+																	mDS.Relations.Remove("SamplesIdents");
+																}
+																mDS.Tables.Remove(mMonTbl);
+															}
 														}
 														mDS.Tables.Remove("IDENT");
 													}
@@ -482,13 +490,18 @@ namespace EvleVo.Data
 						mErrorOverrunCnt = 0;
 						if (mIsMonitorRT == false)
 						{
+							bool dataValid;
 							lock (mGetDataLock)
 							{
-								GetMonitorData();
+								dataValid = GetMonitorData();
 								mGetDataInProgress = false;
 							}
-							mMonitorDataEventArg.Init(MonitorAcqType.Final, false);
-							mDelegateNewData.Invoke(mMonitorDataEventArg);
+							// A failed fetch has sent its message; the host gets no stale data.
+							if (dataValid)
+							{
+								mMonitorDataEventArg.Init(MonitorAcqType.Final, false);
+								mDelegateNewData.Invoke(mMonitorDataEventArg);
+							}
 							mProcessingData = false;
 						}
 						else
@@ -498,13 +511,17 @@ namespace EvleVo.Data
 							if (mDataSet.Tables.Count == 0)
 							{
 								AppendId = 0;
+								bool dataValid;
 								lock (mGetDataLock)
 								{
-									GetMonitorData();
+									dataValid = GetMonitorData();
 									mGetDataInProgress = false;
 								}
-								mMonitorDataEventArg.Init(MonitorAcqType.Final, false);
-								mDelegateNewData.Invoke(mMonitorDataEventArg);
+								if (dataValid)
+								{
+									mMonitorDataEventArg.Init(MonitorAcqType.Final, false);
+									mDelegateNewData.Invoke(mMonitorDataEventArg);
+								}
 								mProcessingData = false;
 							}
 							else

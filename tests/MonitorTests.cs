@@ -100,11 +100,29 @@ namespace EvleVo.Data.Tests
 			mParam.FilterList.Clear();
 			mParam.FilterList.Add("Lot_Number", "LIKE", "L-7*");
 			Start(false, 1);
-			int lot = Add(Status.StdConc, 3, "L-77");
-			Add(Status.StdConc, 4, "L-80");
+			// an ident that cannot be stored fails its poll, and only that one
+			mDb.AddIdent(mDb.LastNo + 3, "CreateDate", "unknown");
+			Add(Status.StdConc, 3, "L-70");
+			TestDb.WaitFor(() => mMessages.Count == 1);
+			int lot = Add(Status.StdConc, 4, "L-77");
+			Add(Status.StdConc, 5, "L-80");
 			TestDb.WaitFor(() => mData.Count == 2);
 			Thread.Sleep(1500);
 			Assert.Equal(new object[] { "Final " + conc, "Final " + lot }, mData.ToArray());
+		}
+
+		[Fact]
+		public void AFailedFetchHandsOverNoData()
+		{
+			Start(false, 1);
+			int x = Add(Status.AnaConc, 1, "L-1");
+			TestDb.WaitFor(() => mData.Count == 1);
+			mDb.Execute("ALTER TABLE ANALYSISVALUES RENAME TO VALUES_OFF");
+			mDb.AddSample("M-2", TestDb.Now.AddMinutes(2), "FE-LOW", Status.AnaConc, "Q1", new string[0], new double[0]);
+			TestDb.WaitFor(() => mMessages.Count == 1);
+			Thread.Sleep(500);
+			Assert.StartsWith("Failed getting instrument Data", (string)mMessages[0]);
+			Assert.Equal(new object[] { "Final " + x }, mData.ToArray());
 		}
 
 		[Fact]
