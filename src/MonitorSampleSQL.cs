@@ -107,19 +107,22 @@ namespace EvleVo.Data
                 string[] fields;
 
 
+                int clauseStart = strbldr.Length;
                 strbldr.Append(" AND (");
                 foreach (string qualItem in smplParam.QualityList)
                 {
-                    if (firstTime++ != 1)
-                        strbldr.Append(" OR ");
                     fields = r.Split(qualItem);
                     if (fields.Length == 2)
                     {
+                        if (firstTime++ != 1)
+                            strbldr.Append(" OR ");
                         strbldr.Append(string.Format("(Quality = '{0}' AND QualiVer = '{1}')", fields[0].Replace("'", "''"), fields[1].Replace("'", "''")));
                     }
                 }
 
                 strbldr.Append(")");
+                if (firstTime == 1)
+                    strbldr.Length = clauseStart;
             }
 
             strbldr.Append(" ORDER BY S.AnalysisNo DESC");
@@ -187,19 +190,22 @@ namespace EvleVo.Data
                     string[] fields;
 
 
+                    int clauseStart = strbldr.Length;
                     strbldr.Append(" AND (");
                     foreach (string qualItem in smplParam.QualityList)
                     {
-                        if (firstTime++ != 1)
-                            strbldr.Append(" OR ");
                         fields = r.Split(qualItem);
                         if (fields.Length == 2)
                         {
+                            if (firstTime++ != 1)
+                                strbldr.Append(" OR ");
                             strbldr.Append(string.Format("(Quality = '{0}' AND QualiVer = '{1}')", fields[0].Replace("'", "''"), fields[1].Replace("'", "''")));
                         }
                     }
 
                     strbldr.Append(")");
+                    if (firstTime == 1)
+                        strbldr.Length = clauseStart;
                 }
 
                 strbldr.Append(" ORDER BY S.AnalysisNo");

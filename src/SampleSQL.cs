@@ -172,28 +172,32 @@ namespace EvleVo.Data
             }
             // Each quality entry has the form name, ":v", version. For example "Q1:v2" becomes
             // (Quality = 'Q1' AND QualiVer = '2'). Entries that do not split into exactly two
-            // parts are skipped.
+            // parts are skipped, and with none left there is no quality clause.
             if (smplBrwParam.QualityPropCount() > 0)
             {
                 Regex regex = new Regex(":v");
                 int j = 1;
+                int clauseStart = sb.Length;
                 sb.Append(" AND (");
                 foreach (string qualityVersion in smplBrwParam.QualityList)
                 {
-                    // j counts the entries, so " OR " goes before every entry except the first.
-                    if (j++ != 1)
-                    {
-                        sb.Append(" OR ");
-                    }
                     String[] qualityVers = regex.Split(qualityVersion);
                     if (qualityVers.Length == 2)
                     {
+                        // j counts the entries written, so " OR " goes before every one but the first.
+                        if (j++ != 1)
+                        {
+                            sb.Append(" OR ");
+                        }
                         sb.Append(String.Format("(Quality = '{0}' AND QualiVer = '{1}')", qualityVers[0].Replace("'", "''"), qualityVers[1].Replace("'", "''"))); 
                     }
                     
                 }
                 sb.Append(")");
-                
+                if (j == 1)
+                {
+                    sb.Length = clauseStart;
+                }
 
             }
             sb.Append(" ORDER BY S.AnalysisNo");

@@ -71,6 +71,12 @@ namespace EvleVo.Data.Tests
 			Assert.Equal(new object[] { 7 }, TestDb.Column(mTier.GetBrowserData().Tables["Samples"], "AnalysisNo").ToArray());
 			mParam.QualityPropAdd("Q1:v2");
 			Assert.Equal(new object[] { 4, 7 }, TestDb.Column(mTier.GetBrowserData().Tables["Samples"], "AnalysisNo").ToArray());
+			// an entry without its ":v" version is skipped, and so is the clause of only such entries
+			mParam.QualityPropAdd("Q3");
+			Assert.Equal(new object[] { 4, 7 }, TestDb.Column(mTier.GetBrowserData().Tables["Samples"], "AnalysisNo").ToArray());
+			mParam.QualityPropClear();
+			mParam.QualityPropAdd("Q2");
+			Assert.Equal(new object[] { 4, 7 }, TestDb.Column(mTier.GetBrowserData().Tables["Samples"], "AnalysisNo").ToArray());
 
 			mParam.StartDate = TestDb.Now.AddDays(-30);
 			mParam.EndDate = TestDb.Now.AddDays(-10);
