@@ -330,8 +330,7 @@ namespace EvleVo.Data
 
 		protected virtual BrowserDlg GetBrowserDlg()
 		{
-			MonitorBrowserDlg monBrDlg = new MonitorBrowserDlg(this, mISetupParams, this);
-			return monBrDlg;
+			return new MonitorBrowserDlg(this, mISetupParams, this);
 		}
 
 		protected virtual int GetMonitorSamples(DataTable tbl, ISetupParams brParam, int fromID, int toID)
@@ -920,13 +919,11 @@ namespace EvleVo.Data
 
 		public override void AddMonitorMessage(string msg)
 		{
-			MonitorMsgEventArg monitorMsg = new MonitorMsgEventArg(msg);
-			SendMonitorMessage(monitorMsg);
+			SendMonitorMessage(new MonitorMsgEventArg(msg));
 		}
 		public override void AddMonitorSampleStatus(string msg)
 		{
-			MonitorMsgEventArg monitorMsg = new MonitorMsgEventArg(msg, true);
-			SendMonitorMessage(monitorMsg);
+			SendMonitorMessage(new MonitorMsgEventArg(msg, true));
 		}
 
 		public void MonitorDispose()

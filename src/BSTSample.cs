@@ -193,8 +193,8 @@ namespace EvleVo.Data
                                 if ( sampRptRows.Length > 1)
                                 {
                                     Int32 cnt = 0;
-                                    dSum = (double) 0;
-                                    dSqSum = (double) 0;
+                                    dSum = 0;
+                                    dSqSum = 0;
                                     
                                     foreach( DataRow reprow in sampRptRows)
                                     {
@@ -273,7 +273,7 @@ namespace EvleVo.Data
 
 			if (mProviderDia != null)
 			{
-                mIGetDataSample   = ( IGetData ) mProviderDia.GetSample();
+                mIGetDataSample   = mProviderDia.GetSample();
                 mIGetDataElements = mProviderDia.GetElements();
                 mIGetDataIdent    = mProviderDia.GetIdents();
 			}
@@ -281,15 +281,12 @@ namespace EvleVo.Data
 		// *************************************************************
 		protected override IBSTierSetup InvokeBSTierSetup()
 		{
-			SampleBrowserDlg dlg = new SampleBrowserDlg(this, mISetupParams);
-
-			return dlg;
+			return new SampleBrowserDlg(this, mISetupParams);
 		}
         //***************************************************
 		protected override ISetupParams EstablishSetupParams()
 		{
-			SampleBrowserParam sp = new SampleBrowserParam();
-			mISetupParams = sp;
+			mISetupParams = new SampleBrowserParam();
           
 			return mISetupParams;
         }
@@ -625,7 +622,7 @@ namespace EvleVo.Data
         //********************************
         public override void TestConnection()
         {
-            IGenPurpose  genPurpose = ((ITopos)mProviderDia).GetGenPurpose();
+            IGenPurpose  genPurpose = mProviderDia.GetGenPurpose();
             
             try
             {

@@ -112,8 +112,6 @@ namespace EvleVo.Data
    
             setupBrowserParam.InitElementWhereList();
             string manualWhereList = setupBrowserParam.ManualWhereList;
-            DateTime startDate = setupBrowserParam.StartDate;
-            DateTime endDate = setupBrowserParam.EndDate;
             string strQuery = "";
 
             if (manualWhereList != null)
@@ -134,10 +132,7 @@ namespace EvleVo.Data
 
         public bool ValidateData(int RecordId)
         {
-            bool Result = false;
-            {
-                return Result;
-            }
+            return false;
         }
         #endregion
     }

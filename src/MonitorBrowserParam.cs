@@ -17,7 +17,7 @@ namespace EvleVo.Data
         protected MonitorBrowserParam(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext ctxt)
             : base(info, ctxt)
         {
-            int i = info.GetInt32("MonitorBrowserVersion");
+            info.GetInt32("MonitorBrowserVersion");
             mFilterList = (ColFilterList)info.GetValue("FilterList", typeof(ColFilterList));
         }
         
@@ -34,7 +34,7 @@ namespace EvleVo.Data
             else
             {
                 mFilterList = null;
-                info.AddValue("FilterList", (object)null);
+                info.AddValue("FilterList", null);
             }
         }
 

@@ -23,8 +23,6 @@ namespace EvleVo.Data
         {
             SampleBrowserParam setupBrowserParam = (SampleBrowserParam)brParam;
             string manualWhereList = setupBrowserParam.ManualWhereList;
-            DateTime startDate = setupBrowserParam.StartDate;
-            DateTime endDate = setupBrowserParam.EndDate;
             StringBuilder strQuery = new StringBuilder("SELECT SV.AnalysisNo, S.DIADateTime AS [AcquireDate], ItemName AS [Element], ItemValue AS [Results], ");
             strQuery.Append(" Dimension AS [Units], Instrument, CalibrationFlag AS [CalibFlag], QualityFlag ");
             strQuery.Append(" FROM dia.ANALYSISVALUES SV");
@@ -64,10 +62,7 @@ namespace EvleVo.Data
 
         public bool ValidateData(int RecordId)
         {
-            bool Result = false;
-            {
-                return Result;
-            }
+            return false;
         }
         #endregion
     }

@@ -73,8 +73,6 @@ namespace EvleVo.Data
         {
             SampleBrowserParam smplBrwParam = (SampleBrowserParam)brParam;
             string whereList = smplBrwParam.ManualWhereList;
-            DateTime startDate = smplBrwParam.StartDate;
-            DateTime endDate = smplBrwParam.EndDate;
             
             StringBuilder sb = new StringBuilder("SELECT ");
             sb.Append(" AnalysisNo, SampleNo, DIADateTime AS [AcquireDate], Type ");
@@ -133,8 +131,7 @@ namespace EvleVo.Data
         /// <returns>Not applicable</returns>
         public bool ValidateData(int RecordId)
         {
-            bool retVal = false;
-            return retVal;
+            return false;
         }
 
     }

@@ -111,8 +111,6 @@ namespace EvleVo.Data
         {
             SampleBrowserParam smplBrwParam = (SampleBrowserParam)brParam;
             String whereList = smplBrwParam.ManualWhereList;
-            DateTime startDate = smplBrwParam.StartDate;
-            DateTime endDate = smplBrwParam.EndDate;
             
             StringBuilder sb = new StringBuilder("SELECT ");
             sb.Append(" AnalysisNo, SampleNo, DIADateTime AS [AcquireDate] ");
@@ -266,9 +264,7 @@ namespace EvleVo.Data
         /// <returns>Not applicable</returns>
         public bool ValidateData(int RecordId)
         {
-            // Always false.
-            bool retVal = false;
-            return retVal;
+            return false;
         }
 
     }
