@@ -72,20 +72,20 @@ namespace EvleVo.Data
 				int index = tbl.Columns.IndexOf(idColName);
 				if (index != -1)
 				{
-					int analysNo;
+					int analysisNo;
 					foreach (DataRow row in tbl.Rows)
 					{
-						analysNo = (int)row[index];
-						if (analysNo != 0)
+						analysisNo = (int)row[index];
+						if (analysisNo != 0)
 						{
 							if (sb == null)
 							{
 								sb = new StringBuilder();
-								sb.AppendFormat(" ({0}", analysNo);
+								sb.AppendFormat(" ({0}", analysisNo);
 							}
 							else
 							{
-								sb.AppendFormat(",{0}", analysNo);
+								sb.AppendFormat(",{0}", analysisNo);
 							}
 						}
 					}

@@ -32,7 +32,7 @@ namespace EvleVo.Data
 	/// </summary>
 	public class BSTMonitor : BSTSample, IMonitor, IMonitorBrowser
 	{
-		#region eMember Data
+		#region Member Data
 
 		IGetDataMonitor mIGetMonitorDataSample;
 		Sherpa.DataTierInterface.IGetData mIGetDataIdent;
@@ -77,7 +77,7 @@ namespace EvleVo.Data
 		MonMessageHandler mDelegateMessage = null;
 		MonPendingCntHandler mDelegatePendingCnt = null;
 		#endregion // Delegates
-		#endregion // eMember Data
+		#endregion // Member Data
 
 		public BSTMonitor()
 			: base()
@@ -149,15 +149,15 @@ namespace EvleVo.Data
 				{
 					foreach (DataRow row in tbl.Rows)
 					{
-						string analysNo = Convert.ToString(row[index]).Replace("'", "''");
+						string analysisNo = Convert.ToString(row[index]).Replace("'", "''");
 						if (sb == null)
 						{
 							sb = new StringBuilder();
-							sb.AppendFormat(" ('{0}'", analysNo);
+							sb.AppendFormat(" ('{0}'", analysisNo);
 						}
 						else
 						{
-							sb.AppendFormat(",'{0}'", analysNo);
+							sb.AppendFormat(",'{0}'", analysisNo);
 						}
 					}
 					sb.Append(") ");

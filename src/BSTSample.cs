@@ -38,7 +38,7 @@ namespace EvleVo.Data
 
 
 		#endregion
-		#region Constractors
+		#region Constructors
 		// **********************************************************
 		public BSTSample()
 		{
@@ -160,9 +160,9 @@ namespace EvleVo.Data
                         
                         // reset  sample zero point  
                         splEleRows = row.GetChildRows(splEleRel);
-                        foreach ( DataRow elerrow in splEleRows)
+                        foreach ( DataRow elerow in splEleRows)
                         {
-                            ht.Add(elerrow[elemOrd], elerrow[elemIDOrd]);
+                            ht.Add(elerow[elemOrd], elerow[elemIDOrd]);
                         }
                         
                         sampRptRows = row.GetChildRows(splRptRel);

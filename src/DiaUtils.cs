@@ -16,11 +16,11 @@ namespace EvleVo.Data
         }
 
         // Sample status
-        public static string SmplTypeToString(int unit)
+        public static string SmplTypeToString(int smplType)
         {
             // Inverse of SmplTypeToInt. The texts must match exactly in both methods, because
             // settings store the ints and the UI shows the strings. Unknown codes give null.
-            switch (unit)
+            switch (smplType)
             {
                 case (int)Status.Gross:  
                     return "Gross Intensity";
@@ -44,10 +44,10 @@ namespace EvleVo.Data
                     return null;
             }
         }
-        public static int SmplTypeToInt(string unit)
+        public static int SmplTypeToInt(string smplTypeName)
         {
             // Matching is exact and case-sensitive. Unknown text gives -1.
-            switch ( unit )
+            switch ( smplTypeName )
             {
                 case "Gross Intensity": 
                     return (int)Status.Gross;
@@ -100,19 +100,19 @@ namespace EvleVo.Data
                 int i;
                 System.Data.DataRow row;
                 object val;
-                int unitNoOrdinal = splTbl.Columns.IndexOf("SampleType");
-                int valOrdinal = splTbl.Columns.IndexOf("Status");
-                if (unitNoOrdinal != -1 && valOrdinal != -1)
+                int smplTypeOrdinal = splTbl.Columns.IndexOf("SampleType");
+                int statusOrdinal = splTbl.Columns.IndexOf("Status");
+                if (smplTypeOrdinal != -1 && statusOrdinal != -1)
                 {
                     for ( i = startRow;  i < splTbl.Rows.Count; i++ )
                     {
                         row = splTbl.Rows[i];
-                        val = row[valOrdinal];
+                        val = row[statusOrdinal];
                         if (val != System.DBNull.Value)
                         {
                             // Status is unboxed as short, so a column of any other type throws
                             // InvalidCastException.
-                            row[unitNoOrdinal] = SmplTypeToString((int)(short)val);
+                            row[smplTypeOrdinal] = SmplTypeToString((int)(short)val);
                         }
                     }
                     // Status is removed after the loop, so a second call finds no Status and
@@ -264,9 +264,9 @@ namespace EvleVo.Data
                     {
                         throw new BSTierException("Duplictate column name. Tried to add Column name - " + spaceLess, ex);
                     }
-                    catch (System.SystemException eOrd)
+                    catch (System.SystemException ex)
                     {
-                        throw new BSTierException("Error while trying to add Column name - " + spaceLess, eOrd);
+                        throw new BSTierException("Error while trying to add Column name - " + spaceLess, ex);
                     }
                 }
             }

@@ -196,12 +196,11 @@ namespace EvleVo.Data
             //    no connection 
             if( this.Connection != null )
             {
-                // This local hides the field, so the field keeps whatever was assigned last.
-                IGenPurpose iGetData = new GenPurposeSQL( Connection );
+                IGenPurpose iGenPurpose = new GenPurposeSQL( Connection );
                 // Indicates appropriate level of encryption
-                iGetData.RestrictConnectionErrorMsg = this.IsCriticalEncryption;
+                iGenPurpose.RestrictConnectionErrorMsg = this.IsCriticalEncryption;
 
-                return iGetData; // Return the reference in the interface
+                return iGenPurpose; // Return the reference in the interface
             }
             else  // No connection
             {

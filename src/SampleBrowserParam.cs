@@ -197,28 +197,28 @@ namespace EvleVo.Data
         }
         public string[] SmplTypePropList()
         {
-            string[] smplStyleNames = new string[mSampleTypeIds.Count];      
+            string[] smplTypeNames = new string[mSampleTypeIds.Count];      
 
             int i = 0;
             // The foreach cast to int throws if the list holds anything else, for example after a
             // list was assigned through the setter.
             foreach (int typeId in mSampleTypeIds)
             {
-                smplStyleNames[i++] = DiaUtils.SmplTypeToString(typeId);
+                smplTypeNames[i++] = DiaUtils.SmplTypeToString(typeId);
             }
-            return smplStyleNames;
+            return smplTypeNames;
         }
 
         public int[] SmplTypePropIDList()
         {
-            int[] smplStyleIDs = new int[mSampleTypeIds.Count];      
+            int[] smplTypeIDs = new int[mSampleTypeIds.Count];      
 
             int i = 0;
             foreach (int typeId in mSampleTypeIds)
             {
-                smplStyleIDs[i++] = typeId;
+                smplTypeIDs[i++] = typeId;
             }
-            return smplStyleIDs;
+            return smplTypeIDs;
         }
         
 
@@ -245,14 +245,14 @@ namespace EvleVo.Data
         }
         public string[] MethodPropList()
         {
-            string[] prodIDs = new string[mMethodNames.Count];      
+            string[] methodNames = new string[mMethodNames.Count];      
 
             int i = 0;
             foreach (string methodName in mMethodNames)
             {
-                prodIDs[i++] = methodName;
+                methodNames[i++] = methodName;
             }
-            return prodIDs;
+            return methodNames;
         }
 
         public int QualityPropCount()
@@ -268,20 +268,20 @@ namespace EvleVo.Data
         {
             mQualityNames.Clear();
         }
-        public void QualityPropAdd(string method)
+        public void QualityPropAdd(string quality)
         {
-            mQualityNames.Add(method);
+            mQualityNames.Add(quality);
         }
         public string[] QualityPropList()
         {
-            string[] prodIDs = new string[mQualityNames.Count];      
+            string[] qualityNames = new string[mQualityNames.Count];      
 
             int i = 0;
             foreach (string qualityName in mQualityNames)
             {
-                prodIDs[i++] = qualityName;
+                qualityNames[i++] = qualityName;
             }
-            return prodIDs;
+            return qualityNames;
         }
         
         /// <summary>
@@ -300,14 +300,14 @@ namespace EvleVo.Data
 
         public int[] SmplIDPropIDList()
         {
-            int[] qltyIDs = new int[this.SampleIDs.Count];      
+            int[] sampleIDs = new int[this.SampleIDs.Count];      
 
             int i = 0;
             foreach (int anaId in this.SampleIDs)
             {
-                qltyIDs[i++] = anaId;
+                sampleIDs[i++] = anaId;
             }
-            return qltyIDs;
+            return sampleIDs;
         }
         #region Element Logic
 
