@@ -27,25 +27,6 @@ namespace EvleVo.Data
             this.TableName = "SmplRpts";
             this.PrimaryKey = "AnalysisNo";
         }
-        private string BuildManualWhereList(ArrayList list)
-        {
-            StringBuilder where = new StringBuilder();
-            if (list.Count > 0)
-            {
-                //init the array
-                where.Append("(");
-                where.Append("'" + list[0].ToString().Replace("'", "''") + "'");
-                for (int i=1; i < list.Count; i++)
-                {
-                    where.Append(",");
-                    where.Append("'" + list[i].ToString().Replace("'", "''") + "'");
-                }
-                where.Append(") ");
-                return where.ToString();
-            }
-            return null;
-        }
-
         private static string BuildIdList(IList ids)
         {
             if (ids.Count == 0)
